@@ -4,7 +4,6 @@ using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 
-using Microsoft.Phone.Net.NetworkInformation;
 using System.Windows.Media.Imaging;
 using QuadCamera.Utilities;
 using System.IO.IsolatedStorage;

@@ -16,7 +16,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using QuadCamera.Utilities;
 using System.Windows.Media.Imaging;
-using Telerik.Windows.Controls.Primitives;
 
 namespace QuadCamera
 {
