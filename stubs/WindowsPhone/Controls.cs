@@ -63,10 +63,10 @@ namespace System.Windows.Controls
             get => _value;
             set
             {
-                var old = _value;
+                if (value == _value)
+                    return;
                 _value = value;
-                if (old != value)
-                    Events.Raise(this, nameof(ValueChanged), new RoutedPropertyChangedEventArgs<double>(old, value));
+                Events.Raise(this, nameof(ValueChanged), new RoutedPropertyChangedEventArgs<double>());
             }
         }
     }

@@ -12,7 +12,6 @@ namespace Microsoft.Devices
     public class CameraOperationCompletedEventArgs : EventArgs
     {
         public bool Succeeded { get; internal set; }
-        public Exception Exception { get; internal set; }
     }
 
     public abstract class Camera : IDisposable

@@ -100,7 +100,7 @@ namespace WindowsPhone
 
         internal static void Unhandled(Exception exception)
         {
-            var args = new ApplicationUnhandledExceptionEventArgs(exception);
+            var args = new ApplicationUnhandledExceptionEventArgs();
             Events.Raise(Application.Current, "UnhandledException", args);
             if (!args.Handled)
                 End("[phone] the app ended: " + exception.GetType().Name + ": " + exception.Message);
@@ -199,24 +199,25 @@ namespace WindowsPhone
 
         private static Action Gesture(string kind, double[] values)
         {
-            var args = kind switch
+            (string Name, GestureEventArgs Args) gesture = kind switch
             {
-                "doubletap" => new GestureEventArgs(),
-                "drag" => new DragDeltaGestureEventArgs { HorizontalChange = values[0], VerticalChange = values[1] },
-                "pinch" => new PinchGestureEventArgs { DistanceRatio = values[0] },
-                "flick" => new FlickGestureEventArgs { HorizontalVelocity = values[0], VerticalVelocity = values[1] },
+                "doubletap" => ("DoubleTap", new GestureEventArgs()),
+                "drag" => ("DragDelta", new DragDeltaGestureEventArgs { HorizontalChange = values[0], VerticalChange = values[1] }),
+                "pinch" => ("PinchDelta", new PinchGestureEventArgs { DistanceRatio = values[0] }),
+                "flick" => ("Flick", new FlickGestureEventArgs { HorizontalVelocity = values[0], VerticalVelocity = values[1] }),
                 _ => throw new FormatException(),
             };
             return () =>
             {
                 var listener = All(Page).Select(e => e.GetValue(GestureService.GestureListenerProperty)).OfType<GestureListener>().FirstOrDefault();
                 if (listener == null)
+                {
                     Print("[phone] nothing on screen listens to gestures");
-                else if (args is PinchGestureEventArgs)
+                    return;
+                }
+                if (gesture.Args is PinchGestureEventArgs)
                     Events.Raise(listener, "PinchStarted", new PinchStartedGestureEventArgs());
-                var name = kind == "doubletap" ? "DoubleTap" : kind == "drag" ? "DragDelta" : kind == "pinch" ? "PinchDelta" : "Flick";
-                if (listener != null)
-                    Events.Raise(listener, name, args);
+                Events.Raise(listener, gesture.Name, gesture.Args);
             };
         }
 
@@ -261,7 +262,7 @@ namespace WindowsPhone
 
         private static void Deactivate()
         {
-            Page.OnNavigatingFrom(new NavigatingCancelEventArgs { Uri = new Uri("app://external/") });
+            Page.OnNavigatingFrom(new NavigatingCancelEventArgs());
             Events.Raise(PhoneApplicationService.Current, "Deactivated", new DeactivatedEventArgs());
             Print("[phone] the app is deactivated");
         }
@@ -269,7 +270,7 @@ namespace WindowsPhone
         private static void Activate()
         {
             Events.Raise(PhoneApplicationService.Current, "Activated", new ActivatedEventArgs { IsApplicationInstancePreserved = true });
-            Page.OnNavigatedTo(new NavigationEventArgs { Uri = Frame.Source });
+            Page.OnNavigatedTo(new NavigationEventArgs());
             Print("[phone] the app is activated, its instance kept");
         }
 

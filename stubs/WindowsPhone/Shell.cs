@@ -82,16 +82,16 @@ namespace Microsoft.Phone.Controls
             {
                 page = (back ? BackStack[BackStack.Count - 1].Page : null) ?? (PhoneApplicationPage)Xaml.Create(Application.Current.GetType().Assembly, uri);
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                var failed = new NavigationFailedEventArgs { Uri = uri, Exception = exception };
+                var failed = new NavigationFailedEventArgs();
                 Events.Raise(this, nameof(NavigationFailed), failed);
                 if (!failed.Handled)
                     throw;
                 return;
             }
 
-            Page?.OnNavigatingFrom(new NavigatingCancelEventArgs { Uri = uri });
+            Page?.OnNavigatingFrom(new NavigatingCancelEventArgs());
             if (back)
                 BackStack.RemoveAt(BackStack.Count - 1);
             else if (Page != null)
@@ -99,7 +99,7 @@ namespace Microsoft.Phone.Controls
             Source = uri;
             Content = page;
             page.NavigationService = new NavigationService(this);
-            var navigated = new NavigationEventArgs { Uri = uri };
+            var navigated = new NavigationEventArgs();
             Events.Raise(this, nameof(Navigated), navigated);
             page.OnNavigatedTo(navigated);
             Rotate(DeviceOrientation);
@@ -124,20 +124,11 @@ namespace System.Windows.Navigation
         public void GoBack() => _frame.GoBack();
     }
 
-    public class NavigationEventArgs : EventArgs
-    {
-        public Uri Uri { get; internal set; }
-    }
-
-    public class NavigatingCancelEventArgs : CancelEventArgs
-    {
-        public Uri Uri { get; internal set; }
-    }
+    public class NavigationEventArgs : EventArgs { }
+    public class NavigatingCancelEventArgs : CancelEventArgs { }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public Uri Uri { get; internal set; }
-        public Exception Exception { get; internal set; }
         public bool Handled { get; set; }
     }
 }

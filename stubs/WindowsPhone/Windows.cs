@@ -32,12 +32,6 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception exception)
-        {
-            ExceptionObject = exception;
-        }
-
-        public Exception ExceptionObject { get; }
         public bool Handled { get; set; }
     }
 
@@ -138,17 +132,7 @@ namespace System.Windows
     public class RoutedEventArgs : EventArgs { }
     public class SizeChangedEventArgs : RoutedEventArgs { }
 
-    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
-    {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public T OldValue { get; }
-        public T NewValue { get; }
-    }
+    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs { }
 
     public enum MessageBoxButton { OK, OKCancel }
     public enum MessageBoxResult { None, OK, Cancel }
@@ -198,19 +182,14 @@ namespace System.Windows.Threading
 
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         private readonly CancellationTokenSource _stop = new CancellationTokenSource();
-        private readonly Thread _thread;
-
         internal Dispatcher()
         {
-            _thread = new Thread(Run) { IsBackground = true, Name = "UI" };
-            _thread.Start();
+            new Thread(Run) { IsBackground = true, Name = "UI" }.Start();
         }
 
         internal CancellationToken Stopped => _stop.Token;
 
         public void BeginInvoke(Action action) => _queue.Add(action);
-
-        public bool CheckAccess() => Thread.CurrentThread == _thread;
 
         /// <summary>Runs the action on the UI thread and waits for it.</summary>
         internal void Invoke(Action action)
