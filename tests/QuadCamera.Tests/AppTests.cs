@@ -55,12 +55,12 @@ public class CollageTests : PhoneTest
         Assert.Equal((990, 750), (collage.PixelWidth, collage.PixelHeight));
         Assert.Equal((0, 0, 0), Pixel(collage, 5, 5));
         Assert.Equal((0, 0, 0), Pixel(collage, 495, 375));
+        Assert.Equal((255, 255, 255), Pixel(collage, 250, 50));
         var centres = new[] { Pixel(collage, 250, 190), Pixel(collage, 740, 190), Pixel(collage, 250, 560), Pixel(collage, 740, 560) };
         Assert.Equal(4, centres.Distinct().Count());
     }
 
     [Theory]
-    [InlineData("2x2", "LandscapeLeft", 990, 750, 250, 50)]
     [InlineData("4x1", "LandscapeLeft", 1970, 380, 250, 50)]
     [InlineData("4x2", "LandscapeLeft", 1970, 750, 250, 50)]
     [InlineData("2x2", "LandscapeRight", 990, 750, 250, 330)]
