@@ -77,7 +77,7 @@ public class CollageTests : PhoneTest
     [Fact]
     public void SeriesDisablesTheAppBarAndIgnoresASecondStart()
     {
-        WaitFor(() => Phone.Page.ApplicationBar.Buttons.Cast<Microsoft.Phone.Shell.ApplicationBarIconButton>().First().IsEnabled);
+        WaitForCamera();
         SettingsHelper.Timer = 1;
         Do("tap camera", "shutter full", "tap camera", "show");
         Assert.Contains("camera (disabled), settings (disabled), help (disabled) | menu: about (disabled)", Screen.ToString());

@@ -38,20 +38,24 @@ public abstract class PhoneTest : IDisposable
         Assert.True(condition());
     }
 
+    /// <summary>The camera button is enabled once the camera reports ready.</summary>
+    protected static void WaitForCamera() =>
+        WaitFor(() => Phone.Page.ApplicationBar.Buttons.Cast<Microsoft.Phone.Shell.ApplicationBarIconButton>().First().IsEnabled);
+
     /// <summary>Takes a collage with the camera button and returns the bitmap the view page shows.</summary>
     protected static WriteableBitmap TakeCollage()
     {
-        WaitFor(() => Phone.Page.ApplicationBar.Buttons.Cast<Microsoft.Phone.Shell.ApplicationBarIconButton>().First().IsEnabled);
+        WaitForCamera();
         Do("tap camera");
         WaitFor(() => Phone.Page.GetType().Name == "ViewPage" && Shown() != null);
         return Shown();
     }
 
-    protected static WriteableBitmap Shown() =>
-        (Named<FrameworkElement>("Picture")?.FindName("Image") as Image)?.Source as WriteableBitmap;
+    private static Image ShownImage() => Named<FrameworkElement>("Picture")?.FindName("Image") as Image;
 
-    protected static CompositeTransform ShownTransform() =>
-        (CompositeTransform)((Image)Named<FrameworkElement>("Picture").FindName("Image")).RenderTransform;
+    protected static WriteableBitmap Shown() => ShownImage()?.Source as WriteableBitmap;
+
+    protected static CompositeTransform ShownTransform() => (CompositeTransform)ShownImage().RenderTransform;
 
     protected static (int R, int G, int B) Pixel(WriteableBitmap bitmap, int x, int y)
     {
