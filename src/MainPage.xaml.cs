@@ -60,7 +60,10 @@ namespace QuadCamera
             {
                 // The shutter sound is optional. If loading fails, _shutterSound stays null and
                 // playback later swallows the resulting exception.
-                _shutterSound = SoundEffect.FromStream(TitleContainer.OpenStream("Content/Shutter.wav"));
+                // It is loaded once per page, and the stream is closed once it is read.
+                if (_shutterSound == null)
+                    using (var stream = TitleContainer.OpenStream("Content/Shutter.wav"))
+                        _shutterSound = SoundEffect.FromStream(stream);
                 // XNA audio needs FrameworkDispatcher.Update to be pumped before a SoundEffect can
                 // play outside an XNA game loop.
                 FrameworkDispatcher.Update();
@@ -339,6 +342,11 @@ namespace QuadCamera
                     break;
             }
 
+            // A capture that failed, for example after the page was left, leaves a cell with no
+            // frame; the error goes to the completion handler instead of composing the grid.
+            if (_previews.Count < columns * rows)
+                throw new InvalidOperationException("A frame was not captured.");
+
             Dispatcher.BeginInvoke(() =>
                                        {
                                            // Canvas size is the cells plus one border more than
@@ -402,9 +410,13 @@ namespace QuadCamera
                                                GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.Second).IsEnabled = true;
 
                                            // The flag is cleared only after the collage is handed
-                                           // to ViewPage through App.WriteableBitmap.
+                                           // to ViewPage through App.WriteableBitmap; a failed
+                                           // series stays on this page.
                                            _inProgress = false;
-                                           NavigationService.Navigate(new Uri("/ViewPage.xaml", UriKind.Relative));
+                                           if (e.Error != null)
+                                               MessageBox.Show("The pictures could not be taken.", "Quad Camera", MessageBoxButton.OK);
+                                           else
+                                               NavigationService.Navigate(new Uri("/ViewPage.xaml", UriKind.Relative));
                                        });
         }
 

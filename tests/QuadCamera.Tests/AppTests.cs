@@ -87,6 +87,17 @@ public class CollageTests : PhoneTest
         Assert.EndsWith("app bar: camera, settings, help | menu: about, buy / unlock save", Screen.ToString().TrimEnd());
     }
 
+    [Fact]
+    public void SeriesThatLosesAFrameStaysOnTheCameraPageWithAMessage()
+    {
+        WaitForCamera();
+        SettingsHelper.Timer = 1;
+        Do("tap camera", "deactivate", "wait 2", "activate");
+        WaitFor(() => Screen.ToString().Contains("[message box] Quad Camera: The pictures could not be taken. [OK]"));
+        Assert.True(Phone.Running);
+        Assert.IsType<MainPage>(Phone.Page);
+    }
+
     [Theory]
     [InlineData("grayscale")]
     [InlineData("sepia")]
