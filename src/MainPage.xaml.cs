@@ -210,10 +210,10 @@ namespace QuadCamera
             GetApplicationBarIconButton(ApplicationBarIconButtonIndex.Camera).IsEnabled = false;
             GetApplicationBarIconButton(ApplicationBarIconButtonIndex.Settings).IsEnabled = false;
             GetApplicationBarIconButton(ApplicationBarIconButtonIndex.Help).IsEnabled = false;
-            GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.First).IsEnabled = false;
+            GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.About).IsEnabled = false;
             // The second menu item exists only in trial mode, so it may be absent.
-            if (GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.Second) != null)
-                GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.Second).IsEnabled = false;
+            if (GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.Buy) != null)
+                GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.Buy).IsEnabled = false;
 
             _previews = new List<Preview>();
 
@@ -364,25 +364,25 @@ namespace QuadCamera
                                                    int[] previewData = _previews[column + row * columns].Data;
                                                    Size previewSize = _previews[column + row * columns].Size;
 
-                                                   var destinationInside = new WriteableBitmap((int)previewSize.Width, (int)previewSize.Height).FromInt32Array(previewData);
+                                                   var previewBitmap = new WriteableBitmap((int)previewSize.Width, (int)previewSize.Height).FromInt32Array(previewData);
 
                                                    PageOrientation orientation = _previews[column + row * columns].Orientation;
                                                    // Frames are rotated to match how the preview brush
                                                    // was rotated for that orientation, then scaled to
                                                    // the cell size.
                                                    if (orientation == PageOrientation.LandscapeRight)
-                                                       destinationInside = destinationInside.Rotate(180);
+                                                       previewBitmap = previewBitmap.Rotate(180);
                                                    else if (orientation == PageOrientation.PortraitUp)
-                                                       destinationInside = destinationInside.Rotate(90);
+                                                       previewBitmap = previewBitmap.Rotate(90);
 
-                                                   destinationInside = destinationInside.Resize(preWidth, preHeight, WriteableBitmapExtensions.Interpolation.Bilinear);
+                                                   previewBitmap = previewBitmap.Resize(preWidth, preHeight, WriteableBitmapExtensions.Interpolation.Bilinear);
 
                                                    // The cell's left edge is (column+1) borders plus
                                                    // the preceding cells, e.g. column 1 landscape
                                                    // starts at x = 20+480 = 500.
                                                    App.WriteableBitmap.Blit(
                                                        new Rect((column + 1) * FrameLength + column * preWidth, (row + 1) * FrameLength + row * preHeight, preWidth, preHeight),
-                                                       destinationInside,
+                                                       previewBitmap,
                                                        new Rect(0, 0, preWidth, preHeight));
                                                }
                                            }
@@ -405,9 +405,9 @@ namespace QuadCamera
                                            GetApplicationBarIconButton(ApplicationBarIconButtonIndex.Camera).IsEnabled = true;
                                            GetApplicationBarIconButton(ApplicationBarIconButtonIndex.Settings).IsEnabled = true;
                                            GetApplicationBarIconButton(ApplicationBarIconButtonIndex.Help).IsEnabled = true;
-                                           GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.First).IsEnabled = true;
-                                           if (GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.Second) != null)
-                                               GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.Second).IsEnabled = true;
+                                           GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.About).IsEnabled = true;
+                                           if (GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.Buy) != null)
+                                               GetApplicationBarMenuItem(ApplicationBarMenuItemIndex.Buy).IsEnabled = true;
 
                                            // The flag is cleared only after the collage is handed
                                            // to ViewPage through App.WriteableBitmap; a failed
@@ -432,7 +432,7 @@ namespace QuadCamera
         /// in the page markup.
         /// </summary>
         private enum ApplicationBarIconButtonIndex { Camera = 0, Settings = 1, Help = 2 }
-        private enum ApplicationBarMenuItemIndex { First = 0, Second = 1 }
+        private enum ApplicationBarMenuItemIndex { About = 0, Buy = 1 }
 
         #region Events
 
