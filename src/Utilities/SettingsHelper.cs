@@ -44,7 +44,7 @@ namespace QuadCamera.Utilities
             }
             set
             {
-                IsolatedStorageSettings.ApplicationSettings[LayoutKey] = value; ;
+                IsolatedStorageSettings.ApplicationSettings[LayoutKey] = value;
             }
         }
 
@@ -64,7 +64,7 @@ namespace QuadCamera.Utilities
             }
             set
             {
-                IsolatedStorageSettings.ApplicationSettings[EffectKey] = value; ;
+                IsolatedStorageSettings.ApplicationSettings[EffectKey] = value;
             }
         }
 
@@ -83,7 +83,7 @@ namespace QuadCamera.Utilities
             }
             set
             {
-                IsolatedStorageSettings.ApplicationSettings[ShutterSoundKey] = value; ;
+                IsolatedStorageSettings.ApplicationSettings[ShutterSoundKey] = value;
             }
         }
     }
